@@ -1,0 +1,68 @@
+using Xunit;
+
+namespace ChecksumMateNamespace.Tests
+{
+	// The rules that the checksums and the image files rest on.
+	public class RuleTests
+	{
+		[Theory]
+		[InlineData(1, 0x78UL)]
+		[InlineData(4, 0xE7E3DFD8UL)]
+		[InlineData(8, 0xF7F5F3F1EFEDEBE8UL)]
+		public void NormalSumAddsWordsOfItsSizeAndKeepsOnlyThatSize( int size, ulong expected )
+		{
+			string config = Files.Config("input.hex", ":10000000F0F1F2F3F4F5F6F7F8F9FAFBFCFDFEFF78\n:00000001FF\n",
+				"<AddressRange start=\"0000\" end=\"001F\"/>" +
+				"<ChecksumRange start=\"0000\" end=\"000F\"/>" +
+				"<Checksum type=\"normal\" byte=\"" + size + "\" fillbyte=\"FF\" address=\"0010\" createfile=\"no\"/>");
+			
+			Assert.Equal(expected, Files.Calculate(config).GetChecksum());
+		}
+		
+		[Fact]
+		public void FillByteStandsWhereTheImageHasNoData()
+		{
+			string config = Files.Config("input.hex", ":0100000001FE\n:00000001FF\n",
+				"<AddressRange start=\"0000\" end=\"001F\"/>" +
+				"<ChecksumRange start=\"0000\" end=\"000F\"/>" +
+				"<Checksum type=\"normal\" byte=\"1\" fillbyte=\"A5\" address=\"0010\" createfile=\"no\"/>");
+			
+			Assert.Equal(0xACUL, Files.Calculate(config).GetChecksum());
+		}
+		
+		[Fact]
+		public void HexExtendedLinearAddressRecordsAreReadAndWritten()
+		{
+			string config = Files.Config("input.hex", ":0280000011224B\n:020000040001F9\n:02000000334487\n:00000001FF\n",
+				"<AddressRange start=\"8000\" end=\"801F\"/>" +
+				"<AddressRange start=\"10000\" end=\"1001F\"/>" +
+				"<ChecksumRange start=\"10000\" end=\"10001\"/>" +
+				"<Checksum type=\"normal\" byte=\"1\" fillbyte=\"00\" address=\"1001F\" createfile=\"yes\"/>");
+			
+			ChecksumMate checksumMate = Files.Calculate(config);
+			checksumMate.WriteBinaryFile();
+			
+			Assert.Equal(0x77UL, checksumMate.GetChecksum());
+			Assert.Equal(new[] {
+				":2080000011220000000000000000000000000000000000000000000000000000000000002D",
+				":020000040001F9",
+				":200000003344000000000000000000000000000000000000000000000000000000000077F2" }, Files.Output(config, "hex"));
+		}
+		
+		[Fact]
+		public void Crc32OnTheSecondAddressRangeUsesTheFixedCvnBytes()
+		{
+			string config = Files.Config("input.hex",
+				":020000040001F9\n:100000000102030405060708090A0B0C0D0E0F1068\n:100010001112131415161718191A1B1C1D1E1F2058\n" +
+				":100020002122232425262728292A2B2C2D2E2F3048\n:100030003132333435363738393A3B3C3D3E3F4038\n" +
+				":100040004142434445464748494A4B4C4D4E4F5028\n:100050005152535455565758595A5B5C5D5E5F6018\n" +
+				":100060006162636465666768696A6B6C6D6E6F7008\n:080070007172737475767778E4\n:00000001FF\n",
+				"<AddressRange start=\"0000\" end=\"001F\"/>" +
+				"<AddressRange start=\"10000\" end=\"1007F\"/>" +
+				"<ChecksumRange start=\"10000\" end=\"10077\"/>" +
+				"<Checksum type=\"crc32\" byte=\"4\" fillbyte=\"FF\" address=\"0010\" createfile=\"no\"/>");
+			
+			Assert.Equal(0xABB878A1UL, Files.Calculate(config).GetChecksum());
+		}
+	}
+}
