@@ -161,7 +161,7 @@ namespace ChecksumMateNamespace
                 }
             }
 
-            ulong data = 0, tempStartAddr, tempEndAddr;
+            ulong data = 0, tempStartAddr, tempEndAddr, laddr = 0;
 
             if (index == 0)
             {
@@ -170,8 +170,13 @@ namespace ChecksumMateNamespace
             }
             else
             {
-                tempStartAddr = (ulong)sizeList[index - 1] + (startAddr - (ulong)startAddrList[index]);
-                tempEndAddr = (ulong)sizeList[index - 1] + (endAddr - (ulong)startAddrList[index]);
+                for (int i = 0; i < index; i++)
+                {
+                    laddr += (ulong)sizeList[i];
+                }
+
+                tempStartAddr = laddr + (startAddr - (ulong)startAddrList[index]);
+                tempEndAddr = laddr + (endAddr - (ulong)startAddrList[index]);
             }
             ulong i1 = tempStartAddr;
             ulong cvn_flag = 0;

@@ -64,5 +64,18 @@ namespace ChecksumMateNamespace.Tests
 			
 			Assert.Equal(0xABB878A1UL, Files.Calculate(config).GetChecksum());
 		}
+		
+		[Fact]
+		public void Crc32ReadsARangeInTheThirdAddressRange()
+		{
+			string config = Files.Config("input.hex", ":020000040001F9\n:090000003132333435363738391A\n:00000001FF\n",
+				"<AddressRange start=\"7000\" end=\"703F\"/>" +
+				"<AddressRange start=\"8000\" end=\"80FF\"/>" +
+				"<AddressRange start=\"10000\" end=\"1007F\"/>" +
+				"<ChecksumRange start=\"10000\" end=\"10008\"/>" +
+				"<Checksum type=\"crc32\" byte=\"4\" fillbyte=\"FF\" address=\"7000\" createfile=\"no\"/>");
+			
+			Assert.Equal(0xCBF43926UL, Files.Calculate(config).GetChecksum());
+		}
 	}
 }
