@@ -49,6 +49,24 @@ namespace ChecksumMateNamespace.Tests
 				":200000003344000000000000000000000000000000000000000000000000000000000077F2" }, Files.Output(config, "hex"));
 		}
 		
+		[Theory]
+		[InlineData("input.hex", ":090000003132333435363738391A\n:00000001FF\n", new[] {
+			":0A000000313233343536373839DD3C", ":020000040001F9", ":14000000FFFFFFFFFFFFFFFFFFFFFFFFFFFFFFFFFFFFFFFF00" })]
+		[InlineData("input.s19", "S107000001020304EE\nS2060100000A0BE3\nS9030000FC\n", new[] {
+			"S30F0000000001020304FFFFFFFFFF05E6", "S319000100000A0BFFFFFFFFFFFFFFFFFFFFFFFFFFFFFFFFFFFFE2" })]
+		public void ARangeThatIsNoMultipleOfTheRecordSizeEndsInAShortRecord( string imageName, string image, string[] expected )
+		{
+			string config = Files.Config(imageName, image,
+				"<AddressRange start=\"0000\" end=\"0009\"/>" +
+				"<AddressRange start=\"10000\" end=\"10013\"/>" +
+				"<ChecksumRange start=\"0000\" end=\"0008\"/>" +
+				"<Checksum type=\"normal\" byte=\"1\" fillbyte=\"FF\" address=\"0009\" createfile=\"yes\"/>");
+			
+			Files.Calculate(config).WriteBinaryFile();
+			
+			Assert.Equal(expected, Files.Output(config, imageName.Substring(6)));
+		}
+		
 		[Fact]
 		public void Crc32OnTheSecondAddressRangeUsesTheFixedCvnBytes()
 		{

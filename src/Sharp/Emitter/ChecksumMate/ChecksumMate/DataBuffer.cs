@@ -73,6 +73,11 @@ namespace ChecksumMateNamespace
 					add += (UInt64)sizeList[i-1];
 				}
 				
+				if( (dataAddr < (UInt64)startAddrList[i]) || ((UInt64)endAddrList[i] < dataAddr) )
+				{
+					continue;
+				}
+				
 				for(UInt64 j=0; j<size; j++)
 				{
 					address = dataAddr + j;
@@ -86,9 +91,11 @@ namespace ChecksumMateNamespace
 						return j;
 					}
 				}
+				
+				return size;
 			}
 			
-			return size;
+			return 0;
 		}
 		
 		// ??? ? ????

@@ -15,7 +15,7 @@ namespace ChecksumMateNamespace
 		// ???
 		
 		// Hex ????? Hex ??? ?????
-		public void Write( String file, DataBuffer dataBuffer, byte byteCount )
+		public void Write( String file, DataBuffer dataBuffer, byte recordByteCount )
 		{
 			// HEX ? ??? ????.
 			StreamWriter streamWriter = new StreamWriter(file, false, Encoding.ASCII);
@@ -57,6 +57,7 @@ namespace ChecksumMateNamespace
 				}
 				else
 				{
+					byte byteCount = (byte)Math.Min((UInt64)recordByteCount, (UInt64)endAddrList[index] + 1 - address);
 					hexString = ":" + byteCount.ToString("X2") + (address & 0x0000FFFF).ToString("X4") + "00";
 					
 					sum = 0x00;

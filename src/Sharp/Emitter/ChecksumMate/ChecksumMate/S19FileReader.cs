@@ -24,15 +24,21 @@ namespace ChecksumMateNamespace
 			String sum;
 			UInt64 addr;
 			UInt64 temp;
+			Int32 addrByte;
 			
 			StreamReader streamReader = new StreamReader(file, Encoding.UTF8);
 			
 			while( (str = streamReader.ReadLine()) != null)
 			{
 				header = str.Substring(0,2);
+				if( (header != "S1") && (header != "S2") && (header != "S3") )
+				{
+					continue;
+				}
+				addrByte = header[1] - '0' + 1;
 				byteCount = str.Substring(2,2);
-				address = str.Substring(4,8);
-				data = str.Substring(12, (Int32.Parse(byteCount, System.Globalization.NumberStyles.AllowHexSpecifier)-4-1)*2);
+				address = str.Substring(4, addrByte*2);
+				data = str.Substring(4 + addrByte*2, (Int32.Parse(byteCount, System.Globalization.NumberStyles.AllowHexSpecifier)-addrByte-1)*2);
 				sum = str.Substring(str.Length-2, 2);
 				
 				Console.WriteLine("SLength         - " + str.Length);
@@ -67,15 +73,21 @@ namespace ChecksumMateNamespace
 			String sum;
 			UInt64 addr;
 			UInt64 temp;
+			Int32 addrByte;
 			
 			StreamReader streamReader = new StreamReader(file, Encoding.UTF8);
 			
 			while( (str = streamReader.ReadLine()) != null)
 			{
 				header = str.Substring(0,2);
+				if( (header != "S1") && (header != "S2") && (header != "S3") )
+				{
+					continue;
+				}
+				addrByte = header[1] - '0' + 1;
 				byteCount = str.Substring(2,2);
-				address = str.Substring(4,8);
-				data = str.Substring(12, (Int32.Parse(byteCount, System.Globalization.NumberStyles.AllowHexSpecifier) - 4 - 1)*2);
+				address = str.Substring(4, addrByte*2);
+				data = str.Substring(4 + addrByte*2, (Int32.Parse(byteCount, System.Globalization.NumberStyles.AllowHexSpecifier) - addrByte - 1)*2);
 				sum = str.Substring(str.Length-2, 2);
 				
 				// ???? ???? ?????

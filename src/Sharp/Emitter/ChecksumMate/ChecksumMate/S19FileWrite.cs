@@ -15,7 +15,7 @@ namespace ChecksumMateNamespace
 		// ???
 		
 		// Hex ????? Hex ??? ?????
-		public void Write(String file, DataBuffer dataBuffer, byte addrByte, byte byteCount)
+		public void Write(String file, DataBuffer dataBuffer, byte addrByte, byte recordByteCount)
 		{
 			// HEX ? ??? ????.
 			StreamWriter streamWriter = new StreamWriter(file, false, Encoding.ASCII);
@@ -40,6 +40,7 @@ namespace ChecksumMateNamespace
 
 			while(offset < totalSize)
 			{
+				byte byteCount = (byte)Math.Min((UInt64)recordByteCount, (UInt64)endAddrList[index] + 1 - address);
 				if(addrByte == 2)
 				{
 					hexString = "S" + (addrByte-1).ToString() + (byteCount+addrByte+1).ToString("X2") + address.ToString("X4");
