@@ -1,3 +1,4 @@
+using System.IO;
 using Xunit;
 
 namespace ChecksumMateNamespace.Tests
@@ -64,7 +65,7 @@ namespace ChecksumMateNamespace.Tests
 			
 			Files.Calculate(config).WriteBinaryFile();
 			
-			Assert.Equal(expected, Files.Output(config, imageName.Substring(6)));
+			Assert.Equal(expected, Files.Output(config, Path.GetExtension(imageName).Substring(1)));
 		}
 		
 		[Fact]
