@@ -42,8 +42,8 @@ namespace ChecksumMateNamespace
 
             if (endian == Endian.Big)
             {
-                lowIndex = 0;
-                highIndex = 1;
+                highIndex = 0;
+                lowIndex = 1;
 
                 byte3Index = 0;
                 byte2Index = 1;
@@ -61,8 +61,8 @@ namespace ChecksumMateNamespace
             }
             else if (endian == Endian.Little)
             {
-                lowIndex = 1;
-                highIndex = 0;
+                highIndex = 1;
+                lowIndex = 0;
 
                 byte3Index = 3;
                 byte2Index = 2;
@@ -106,8 +106,8 @@ namespace ChecksumMateNamespace
                     laddr += (ulong)sizeList[i];
                 }
 
-                tempStartAddr = (ulong)(laddr + startAddr - (ulong)startAddrList[index]);
-                tempEndAddr = (ulong)(laddr + endAddr - (ulong)startAddrList[index]);
+                tempStartAddr = laddr + startAddr - (ulong)startAddrList[index];
+                tempEndAddr = laddr + endAddr - (ulong)startAddrList[index];
             }
 
             for (ulong i = tempStartAddr; i <= tempEndAddr; )
@@ -120,7 +120,7 @@ namespace ChecksumMateNamespace
                 }
                 else if (dataByte == 2)
                 {
-                    data = (ulong)dataBuffer.GetData(i + lowIndex) * 256 + dataBuffer.GetData(i + highIndex);
+                    data = (ulong)dataBuffer.GetData(i + highIndex) * 256 + dataBuffer.GetData(i + lowIndex);
                     checksum += data;
                     i += 2;
                 }
@@ -178,24 +178,23 @@ namespace ChecksumMateNamespace
                 tempStartAddr = laddr + (startAddr - (ulong)startAddrList[index]);
                 tempEndAddr = laddr + (endAddr - (ulong)startAddrList[index]);
             }
-            ulong i1 = tempStartAddr;
-            ulong cvn_flag = 0;
-            ulong cvn_norom_flag = 0;
-            for (; i1 <= tempEndAddr; i1++)
+            ulong cvnValidIndex = 0;
+            ulong cvnRomTestNoCalcIndex = 0;
+            for (ulong i = tempStartAddr; i <= tempEndAddr; i++)
             {
-                if (index == 1 && (i1 - tempStartAddr) >= 4 && (i1 - tempStartAddr) < 40)
+                if (index == 1 && (i - tempStartAddr) >= 4 && (i - tempStartAddr) < 40)
                 {
-                    data = CVNVALID_TABLE[cvn_flag];
-                    cvn_flag++;
+                    data = CVNVALID_TABLE[cvnValidIndex];
+                    cvnValidIndex++;
                 }
-                else if ((index == 1) && ((i1 - tempStartAddr) >= 104) && ((i1 - tempStartAddr) < 116))
+                else if ((index == 1) && ((i - tempStartAddr) >= 104) && ((i - tempStartAddr) < 116))
                 {
-                    data = CVNROMTEST_NOCALC_TABLE[cvn_norom_flag];
-                    cvn_norom_flag++;
+                    data = CVNROMTEST_NOCALC_TABLE[cvnRomTestNoCalcIndex];
+                    cvnRomTestNoCalcIndex++;
                 }
                 else
                 {
-                    data = dataBuffer.GetData(i1);
+                    data = dataBuffer.GetData(i);
                 }
                 checksum = (checksum >> 8) ^ CRC32_TABLE[(checksum ^ data) & 0xFF];
             }
