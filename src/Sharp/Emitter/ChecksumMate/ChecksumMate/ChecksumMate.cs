@@ -145,11 +145,11 @@ namespace ChecksumMateNamespace
 			
 			if(checksumType == ChecksumType.Normal)
 			{
-				checksum = (UInt64)0;
+				checksum = 0;
 			}
 			else if(checksumType == ChecksumType.Crc32)
 			{
-				checksum = (UInt64)0x00000000FFFFFFFF;
+				checksum = 0x00000000FFFFFFFF;
 			}
 			
 			for(int i=0; i<checksumRangeStartList.Count; i++)
@@ -161,24 +161,24 @@ namespace ChecksumMateNamespace
 			{
 				if(checksumByte == 1)
 				{
-					checksum &= (UInt64)0x00000000000000FF;
+					checksum &= 0x00000000000000FF;
 				}
 				else if(checksumByte == 2)
 				{
-					checksum &= (UInt64)0x000000000000FFFF;
+					checksum &= 0x000000000000FFFF;
 				}
 				else if(checksumByte == 4)
 				{
-					checksum &= (UInt64)0x00000000FFFFFFFF;
+					checksum &= 0x00000000FFFFFFFF;
 				}
 				else if(checksumByte == 8)
 				{
-					checksum &= (UInt64)0xFFFFFFFFFFFFFFFF;
+					checksum &= 0xFFFFFFFFFFFFFFFF;
 				}
 			}
 			else if(checksumType == ChecksumType.Crc32)
 			{
-				checksum = checksum ^ (UInt64)0x00000000FFFFFFFF;
+				checksum = checksum ^ 0x00000000FFFFFFFF;
 			}
 
 			// ???? ???
@@ -222,11 +222,11 @@ namespace ChecksumMateNamespace
 			
 			if(romTestChecksumType == ChecksumType.Normal)
 			{
-				romTestChecksum = (UInt64)0;
+				romTestChecksum = 0;
 			}
 			else if(romTestChecksumType == ChecksumType.Crc32)
 			{
-				romTestChecksum = (UInt64)0x00000000FFFFFFFF;
+				romTestChecksum = 0x00000000FFFFFFFF;
 			}
 			
 			for(int i=0; i<romTestChecksumRangeStartList.Count; i++)
@@ -238,24 +238,24 @@ namespace ChecksumMateNamespace
 			{
 				if(romTestChecksumByte == 1)
 				{
-					romTestChecksum &= (UInt64)0x00000000000000FF;
+					romTestChecksum &= 0x00000000000000FF;
 				}
 				else if(romTestChecksumByte == 2)
 				{
-					romTestChecksum &= (UInt64)0x000000000000FFFF;
+					romTestChecksum &= 0x000000000000FFFF;
 				}
 				else if(romTestChecksumByte == 4)
 				{
-					romTestChecksum &= (UInt64)0x00000000FFFFFFFF;
+					romTestChecksum &= 0x00000000FFFFFFFF;
 				}
 				else if(romTestChecksumByte == 8)
 				{
-					romTestChecksum &= (UInt64)0xFFFFFFFFFFFFFFFF;
+					romTestChecksum &= 0xFFFFFFFFFFFFFFFF;
 				}
 			}
 			else if(romTestChecksumType == ChecksumType.Crc32)
 			{
-				romTestChecksum = romTestChecksum ^ (UInt64)0x00000000FFFFFFFF;
+				romTestChecksum = romTestChecksum ^ 0x00000000FFFFFFFF;
 			}
 			
 			
@@ -280,11 +280,11 @@ namespace ChecksumMateNamespace
 			
 			if(romTestC1ChecksumType == ChecksumType.Normal)
 			{
-				romTestC1Checksum = (UInt64)0;
+				romTestC1Checksum = 0;
 			}
 			else if(romTestC1ChecksumType == ChecksumType.Crc32)
 			{
-				romTestC1Checksum = (UInt64)0x00000000FFFFFFFF;
+				romTestC1Checksum = 0x00000000FFFFFFFF;
 			}
 			
 			for(int i=0; i<romTestC1ChecksumRangeStartList.Count; i++)
@@ -296,24 +296,24 @@ namespace ChecksumMateNamespace
 			{
 				if(romTestC1ChecksumByte == 1)
 				{
-					romTestC1Checksum &= (UInt64)0x00000000000000FF;
+					romTestC1Checksum &= 0x00000000000000FF;
 				}
 				else if(romTestC1ChecksumByte == 2)
 				{
-					romTestC1Checksum &= (UInt64)0x000000000000FFFF;
+					romTestC1Checksum &= 0x000000000000FFFF;
 				}
 				else if(romTestC1ChecksumByte == 4)
 				{
-					romTestC1Checksum &= (UInt64)0x00000000FFFFFFFF;
+					romTestC1Checksum &= 0x00000000FFFFFFFF;
 				}
 				else if(romTestC1ChecksumByte == 8)
 				{
-					romTestC1Checksum &= (UInt64)0xFFFFFFFFFFFFFFFF;
+					romTestC1Checksum &= 0xFFFFFFFFFFFFFFFF;
 				}
 			}
 			else if(romTestC1ChecksumType == ChecksumType.Crc32)
 			{
-				romTestC1Checksum = romTestC1Checksum ^ (UInt64)0x00000000FFFFFFFF;
+				romTestC1Checksum = romTestC1Checksum ^ 0x00000000FFFFFFFF;
 			}
 
 			
@@ -336,11 +336,11 @@ namespace ChecksumMateNamespace
 			
 			if(cvnChecksumType == ChecksumType.Normal)
 			{
-				cvnChecksum = (UInt64)0;
+				cvnChecksum = 0;
 			}
 			else if(cvnChecksumType == ChecksumType.Crc32)
 			{
-				cvnChecksum = (UInt64)0x00000000FFFFFFFF;
+				cvnChecksum = 0x00000000FFFFFFFF;
 			}
 			
 			for(int i=0; i<cvnChecksumRangeStartList.Count; i++)
@@ -352,24 +352,24 @@ namespace ChecksumMateNamespace
 			{
 				if(cvnChecksumByte == 1)
 				{
-					cvnChecksum &= (UInt64)0x00000000000000FF;
+					cvnChecksum &= 0x00000000000000FF;
 				}
 				else if(cvnChecksumByte == 2)
 				{
-					cvnChecksum &= (UInt64)0x000000000000FFFF;
+					cvnChecksum &= 0x000000000000FFFF;
 				}
 				else if(cvnChecksumByte == 4)
 				{
-					cvnChecksum &= (UInt64)0x00000000FFFFFFFF;
+					cvnChecksum &= 0x00000000FFFFFFFF;
 				}
 				else if(cvnChecksumByte == 8)
 				{
-					cvnChecksum &= (UInt64)0xFFFFFFFFFFFFFFFF;
+					cvnChecksum &= 0xFFFFFFFFFFFFFFFF;
 				}
 			}
 			else if(cvnChecksumType == ChecksumType.Crc32)
 			{
-				cvnChecksum = cvnChecksum ^ (UInt64)0x00000000FFFFFFFF;
+				cvnChecksum = cvnChecksum ^ 0x00000000FFFFFFFF;
 			}
 
 

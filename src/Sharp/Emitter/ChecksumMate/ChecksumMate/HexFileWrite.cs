@@ -57,7 +57,7 @@ namespace ChecksumMateNamespace
 				}
 				else
 				{
-					byte byteCount = (byte)Math.Min((UInt64)recordByteCount, (UInt64)endAddrList[index] + 1 - address);
+					byte byteCount = (byte)Math.Min(recordByteCount, (UInt64)endAddrList[index] + 1 - address);
 					hexString = ":" + byteCount.ToString("X2") + (address & 0x0000FFFF).ToString("X4") + "00";
 					
 					sum = 0x00;

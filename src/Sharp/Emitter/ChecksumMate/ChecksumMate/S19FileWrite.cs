@@ -40,7 +40,7 @@ namespace ChecksumMateNamespace
 
 			while(offset < totalSize)
 			{
-				byte byteCount = (byte)Math.Min((UInt64)recordByteCount, (UInt64)endAddrList[index] + 1 - address);
+				byte byteCount = (byte)Math.Min(recordByteCount, (UInt64)endAddrList[index] + 1 - address);
 				if(addrByte == 2)
 				{
 					hexString = "S" + (addrByte-1).ToString() + (byteCount+addrByte+1).ToString("X2") + address.ToString("X4");
