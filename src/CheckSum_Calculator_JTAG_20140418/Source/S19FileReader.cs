@@ -12,27 +12,27 @@ namespace ChecksumMateNamespace
 
             while ((line = s19File.ReadLine()) != null)
             {
-                string ss = line.Substring(0, 2);
-                int addr_letter;
+                string header = line.Substring(0, 2);
+                int addrByte;
 
-                if (ss == "S0")
+                if (header == "S0")
                     continue;
-                else if (ss == "S1")
-                    addr_letter = 2;
-                else if (ss == "S2")
-                    addr_letter = 3;
-                else if (ss == "S3")
-                    addr_letter = 4;
-                else if (ss == "S5" || ss == "S7" || ss == "S8" || ss == "S9")
+                else if (header == "S1")
+                    addrByte = 2;
+                else if (header == "S2")
+                    addrByte = 3;
+                else if (header == "S3")
+                    addrByte = 4;
+                else if (header == "S5" || header == "S7" || header == "S8" || header == "S9")
                     continue;
                 else
                     continue;
 
                 string str_length = line.Substring(2, 2);
                 int count = int.Parse(str_length, System.Globalization.NumberStyles.AllowHexSpecifier);
-                string str_startaddr = line.Substring(4, addr_letter * 2);
-                int length = count - addr_letter - 1;
-                string data = line.Substring((4 + addr_letter * 2), length * 2);
+                string str_startaddr = line.Substring(4, addrByte * 2);
+                int length = count - addrByte - 1;
+                string data = line.Substring((4 + addrByte * 2), length * 2);
 
                 uint startaddr = uint.Parse(str_startaddr, System.Globalization.NumberStyles.AllowHexSpecifier);
 
@@ -56,27 +56,27 @@ namespace ChecksumMateNamespace
 
             while ((line = s19File.ReadLine()) != null)
             {
-                string ss = line.Substring(0, 2);
-                int addr_letter;
+                string header = line.Substring(0, 2);
+                int addrByte;
 
-                if (ss == "S0")
+                if (header == "S0")
                     continue;
-                else if (ss == "S1")
-                    addr_letter = 2;
-                else if (ss == "S2")
-                    addr_letter = 3;
-                else if (ss == "S3")
-                    addr_letter = 4;
-                else if (ss == "S5" || ss == "S7" || ss == "S8" || ss == "S9")
+                else if (header == "S1")
+                    addrByte = 2;
+                else if (header == "S2")
+                    addrByte = 3;
+                else if (header == "S3")
+                    addrByte = 4;
+                else if (header == "S5" || header == "S7" || header == "S8" || header == "S9")
                     continue;
                 else
                     continue;
 
                 string str_length = line.Substring(2, 2);
                 int count = int.Parse(str_length, System.Globalization.NumberStyles.AllowHexSpecifier);
-                string str_startaddr = line.Substring(4, addr_letter * 2);
-                int length = count - addr_letter - 1;
-                string data = line.Substring((4 + addr_letter * 2), length * 2);
+                string str_startaddr = line.Substring(4, addrByte * 2);
+                int length = count - addrByte - 1;
+                string data = line.Substring((4 + addrByte * 2), length * 2);
 
                 uint startaddr = uint.Parse(str_startaddr, System.Globalization.NumberStyles.AllowHexSpecifier);
 
